@@ -5,6 +5,7 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using PcInfo.Infrastructure;
 using PcInfo.Models;
+using Format = PcInfo.Infrastructure.Format;
 
 namespace PcInfo.Export;
 

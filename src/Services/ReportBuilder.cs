@@ -390,7 +390,7 @@ public static class ReportBuilder
                 .Add("IPv4-adress", n.IPv4)
                 .Add("Gateway", n.Gateway)
                 .Add("DNS", n.Dns)
-                .Add("MAC-adress", n.Mac));
+                .Add("MAC-adress", Format.Mac(n.Mac)));
         }
         if (r.Network.Count == 0) s.Groups.Add(new InfoGroup("Inga aktiva nätverkskort", ""));
         return s;

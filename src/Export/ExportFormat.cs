@@ -1,0 +1,3 @@
+namespace PcInfo.Export;
+
+public enum ExportFormat { Pdf, Word }
