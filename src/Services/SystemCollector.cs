@@ -26,9 +26,9 @@ public static class SystemCollector
     public static Task<RawData> CollectAsync(IProgress<string>? progress = null) => Task.Run(() =>
     {
         var raw = new RawData();
+        progress?.Report("Läser dator och Windows…");
         var os = Wmi.First("SELECT Caption, OSArchitecture, OSLanguage, InstallDate, TotalVisibleMemorySize, FreePhysicalMemory, TotalVirtualMemorySize, FreeVirtualMemory FROM Win32_OperatingSystem");
         var cs = Wmi.First("SELECT Manufacturer, Model, Domain, PartOfDomain, Workgroup, PCSystemType, HypervisorPresent FROM Win32_ComputerSystem");
-        progress?.Report("Läser dator och Windows…");
         Machine(raw.Machine, os, cs);
         progress?.Report("Läser processor…");
         Cpu(raw.Cpu, cs);
@@ -83,7 +83,9 @@ public static class SystemCollector
         m.BuildNumber = int.TryParse(Native.RegStr(RegistryHive.LocalMachine, CurrentVersionKey, "CurrentBuildNumber"), out var build) ? build : 0;
         m.Ubr = Native.RegInt(RegistryHive.LocalMachine, CurrentVersionKey, "UBR") ?? 0;
         m.OsArchitecture = Wmi.Str(os, "OSArchitecture");
-        try { m.OsLanguage = CultureInfo.GetCultureInfo(Wmi.Int(os, "OSLanguage")).NativeName; } catch { }
+        // OSLanguage is a locale id; an unknown one leaves the language empty.
+        if (Wmi.Int(os, "OSLanguage") is > 0 and var lcid)
+            try { m.OsLanguage = CultureInfo.GetCultureInfo(lcid).NativeName; } catch (CultureNotFoundException) { }
         m.TimeZone = TimeZoneInfo.Local.DisplayName;
         m.InstallDate = Wmi.Date(os, "InstallDate");
         m.Uptime = TimeSpan.FromMilliseconds(Environment.TickCount64);
@@ -400,9 +402,9 @@ public static class SystemCollector
         var type = Type.GetTypeFromProgID("Shell.Application");
         if (type is null || drive.Length == 0) return null;
         dynamic shell = Activator.CreateInstance(type)!;
-        // 17 is the shell's "This PC" folder, which lists the drives.
-        var item = shell.NameSpace(17).ParseName(drive);
-        return item?.ExtendedProperty("System.Volume.BitLockerProtection") is int v ? v : null;
+        var folder = shell.NameSpace(drive + "\\");
+        object? value = folder?.Self.ExtendedProperty("System.Volume.BitLockerProtection");
+        return value is null ? null : Convert.ToInt32(value);
     }
 
     // ---------------------------------------------------------------- Network
@@ -418,8 +420,9 @@ public static class SystemCollector
                 if (ni.OperationalStatus != OperationalStatus.Up
                     || ni.NetworkInterfaceType is NetworkInterfaceType.Loopback or NetworkInterfaceType.Tunnel) continue;
                 var ip = ni.GetIPProperties();
-                string V4(IEnumerable<System.Net.IPAddress> addresses) =>
-                    string.Join(", ", addresses.Where(a => a.AddressFamily == AddressFamily.InterNetwork && !a.Equals(System.Net.IPAddress.Any)));
+                static List<string> V4(IEnumerable<System.Net.IPAddress> addresses) => addresses
+                    .Where(a => a.AddressFamily == AddressFamily.InterNetwork && !a.Equals(System.Net.IPAddress.Any))
+                    .Select(a => a.ToString()).ToList();
                 list.Add(new NetworkAdapterData
                 {
                     Name = ni.Name,
@@ -433,9 +436,9 @@ public static class SystemCollector
                         var other => other.ToString(),
                     },
                     Mac = ni.GetPhysicalAddress().ToString(),
-                    IPv4 = V4(ip.UnicastAddresses.Select(a => a.Address).Take(1)),
-                    Gateway = V4(ip.GatewayAddresses.Select(g => g.Address).Take(1)),
-                    Dns = V4(ip.DnsAddresses),
+                    IPv4 = V4(ip.UnicastAddresses.Select(a => a.Address)).FirstOrDefault() ?? "",
+                    Gateway = V4(ip.GatewayAddresses.Select(g => g.Address)).FirstOrDefault() ?? "",
+                    Dns = string.Join(", ", V4(ip.DnsAddresses)),
                     Speed = Math.Max(0, ni.Speed),
                     IsWireless = ni.NetworkInterfaceType == NetworkInterfaceType.Wireless80211,
                 });
