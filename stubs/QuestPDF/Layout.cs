@@ -20,7 +20,10 @@ internal abstract class Element
 
     /// <summary>The part that fits in <paramref name="room"/> and the part left for the next page;
     /// a null head means nothing fits.</summary>
-    internal virtual (Element? Head, Element? Tail) Split(float width, float room)
+    internal virtual (Element? Head, Element? Tail) Split(float width, float room) => Whole(width, room);
+
+    /// <summary>All of the element, or nothing when it does not fit.</summary>
+    protected (Element? Head, Element? Tail) Whole(float width, float room)
         => Measure(width).H <= room + Slack ? (this, null) : (null, this);
 
     internal virtual IEnumerable<Element> Children => [];
@@ -143,15 +146,13 @@ internal sealed class HeightElement(float height) : Wrapper
 {
     internal override (float W, float H) Measure(float width) => (Inner.Measure(width).W, height);
     internal override void Draw(XGraphics g, float x, float y, float w, float h) => Inner.Draw(g, x, y, w, Math.Min(h, height));
-    internal override (Element? Head, Element? Tail) Split(float width, float room)
-        => height <= room + Slack ? (this, null) : (null, this);
+    internal override (Element? Head, Element? Tail) Split(float width, float room) => Whole(width, room);
 }
 
 /// <summary>Never split: what does not fit moves to the next page whole.</summary>
 internal sealed class ShowEntireElement : Wrapper
 {
-    internal override (Element? Head, Element? Tail) Split(float width, float room)
-        => Measure(width).H <= room + Slack ? (this, null) : (null, this);
+    internal override (Element? Head, Element? Tail) Split(float width, float room) => Whole(width, room);
 }
 
 /// <summary>Moves to the next page when less than the given height remains and it does not fit.</summary>
