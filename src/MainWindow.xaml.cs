@@ -38,9 +38,9 @@ public partial class MainWindow : Window
         var items = new List<NavItem> { new("overview", "Översikt", "\uE80F"), new("findings", "Fynd", "\uE7BA") };
         items.AddRange((ReportStore.Current?.Sections ?? []).Select(s => new NavItem(s.Key, s.Title, s.Icon)));
         items.Add(new("report", "Rapport", "\uE8A5"));
-        var key = _shownKey.Length > 0 ? _shownKey : "overview";
         Nav.ItemsSource = items;
-        Nav.SelectedItem = items.FirstOrDefault(i => i.Key == key) ?? items[0];
+        // The shown entry stays selected; at start, or when its section is gone, the overview.
+        Nav.SelectedItem = items.FirstOrDefault(i => i.Key == _shownKey) ?? items[0];
     }
 
     /// <summary>Väljer posten med nyckeln och visar dess vy; okända nycklar ignoreras.</summary>
