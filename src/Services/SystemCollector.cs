@@ -18,6 +18,7 @@ public static class SystemCollector
     private const string CurrentVersionKey = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
     private const string RunKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
     private const string RunOnceKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce";
+    private const string StartupApprovedKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\";
     private const string FirewallKey = @"SYSTEM\CurrentControlSet\Services\SharedAccess\Parameters\FirewallPolicy\";
     private const string DisplayClassKey = @"SYSTEM\CurrentControlSet\Control\Class\{4d36e968-e325-11ce-bfc1-08002be10318}\";
     private const string PowerSaverGuid = "a1841308-3541-4fab-bc81-f71556f20b4a";
@@ -126,15 +127,17 @@ public static class SystemCollector
         foreach (var hive in new[] { RegistryHive.LocalMachine, RegistryHive.CurrentUser })
         foreach (var view in new[] { RegistryView.Registry64, RegistryView.Registry32 })
         {
-            AddDistinct(m.StartupItems, ValueNames(hive, view, RunKey));
+            // Only HKLM has a separate 32-bit Run key, and Task Manager marks its entries under Run32.
+            var approved = hive == RegistryHive.LocalMachine && view == RegistryView.Registry32 ? "Run32" : "Run";
+            AddDistinct(m.StartupItems, ValueNames(hive, view, RunKey).Where(n => !TurnedOff(hive, approved, n)));
             AddDistinct(m.RunOnceItems, ValueNames(hive, view, RunOnceKey));
         }
-        foreach (var folder in new[] { Environment.SpecialFolder.Startup, Environment.SpecialFolder.CommonStartup })
+        foreach (var (folder, hive) in new[] { (Environment.SpecialFolder.Startup, RegistryHive.CurrentUser), (Environment.SpecialFolder.CommonStartup, RegistryHive.LocalMachine) })
         {
             var dir = Environment.GetFolderPath(folder);
             if (dir.Length > 0 && Directory.Exists(dir))
-                AddDistinct(m.StartupItems, Directory.GetFiles(dir)
-                    .Where(f => !Path.GetFileName(f).Equals("desktop.ini", StringComparison.OrdinalIgnoreCase))
+                AddDistinct(m.StartupItems, Directory.GetFiles(dir).Select(Path.GetFileName).OfType<string>()
+                    .Where(f => !f.Equals("desktop.ini", StringComparison.OrdinalIgnoreCase) && !TurnedOff(hive, "StartupFolder", f))
                     .Select(Path.GetFileNameWithoutExtension).OfType<string>());
         }
 
@@ -159,6 +162,11 @@ public static class SystemCollector
         }
         catch { return []; }
     }
+
+    /// <summary>Task Manager turns an autostart entry off by setting the low bit of the first byte
+    /// of its StartupApproved value, in the same hive as the entry; no value means it is on.</summary>
+    private static bool TurnedOff(RegistryHive hive, string list, string name)
+        => Native.Reg(hive, StartupApprovedKey + list, name) is byte[] { Length: > 0 } b && (b[0] & 1) != 0;
 
     private static void AddDistinct(List<string> list, IEnumerable<string> items)
     {
@@ -262,7 +270,7 @@ public static class SystemCollector
         mem.CommitLimit = Wmi.Long(os, "TotalVirtualMemorySize") * 1024;
         mem.CommitTotal = mem.CommitLimit - Wmi.Long(os, "FreeVirtualMemory") * 1024;
 
-        foreach (var array in Wmi.Query("SELECT MemoryDevices, MaxCapacity, MaxCapacityEx FROM Win32_PhysicalMemoryArray"))
+        foreach (var array in Wmi.Query("SELECT MemoryDevices, MaxCapacity, MaxCapacityEx FROM Win32_PhysicalMemoryArray WHERE Use = 3"))
         {
             mem.Slots += Wmi.Int(array, "MemoryDevices");
             mem.MaxCapacity += Math.Max(Wmi.Long(array, "MaxCapacityEx"), Wmi.Long(array, "MaxCapacity")) * 1024;
@@ -272,7 +280,7 @@ public static class SystemCollector
         {
             var type = Wmi.Int(mo, "SMBIOSMemoryType") switch
             {
-                20 => "DDR", 21 => "DDR2", 24 => "DDR3", 26 => "DDR4", 27 => "LPDDR", 28 => "LPDDR2",
+                18 => "DDR", 19 => "DDR2", 24 => "DDR3", 26 => "DDR4", 27 => "LPDDR", 28 => "LPDDR2",
                 29 => "LPDDR3", 30 => "LPDDR4", 34 => "DDR5", 35 => "LPDDR5", _ => "",
             };
             mem.Modules.Add(new MemoryModule
