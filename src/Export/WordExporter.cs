@@ -164,9 +164,9 @@ public static class WordExporter
     {
         var props = new ParagraphProperties();
         if (style != null) props.Append(new ParagraphStyleId { Val = style });
-        // Before is forced to 0, and After defaults to 0, so runs of paragraphs and table cells
-        // sit tight. Only spacingAfter opens a gap.
-        props.Append(new SpacingBetweenLines { Before = "0", After = spacingAfter.ToString() });
+        // A named style keeps its own spacing. Otherwise Before is forced to 0, and After defaults
+        // to 0, so runs of paragraphs and table cells sit tight. Only spacingAfter opens a gap.
+        if (style == null) props.Append(new SpacingBetweenLines { Before = "0", After = spacingAfter.ToString() });
         if (align != null) props.Append(new Justification { Val = align.Value });
         var p = new Paragraph(props);
         foreach (var run in runs) p.Append(run);
