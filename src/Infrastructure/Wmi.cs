@@ -26,7 +26,8 @@ public static class Wmi
             // provider cannot block the caller indefinitely.
             var opt = new EnumerationOptions { Timeout = TimeSpan.FromSeconds(timeoutSeconds), ReturnImmediately = true };
             using var searcher = new ManagementObjectSearcher(new ManagementScope(scope), new ObjectQuery(query), opt);
-            return searcher.Get().Cast<ManagementBaseObject>().ToList();
+            using var results = searcher.Get();
+            return results.Cast<ManagementBaseObject>().ToList();
         }
         catch { return new(); }
     }
