@@ -1,4 +1,5 @@
-using System; using System.Threading.Tasks; using PcInfo.Models;
+using PcInfo.Models;
+
 namespace PcInfo.Services;
 
 /// <summary>Delad rapport. Bakgrundskörd med BusyChanged.</summary>
