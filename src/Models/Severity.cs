@@ -11,6 +11,4 @@ public enum Severity
     Info,
     Warning,
     Critical,
-    /// <summary>Another name for Critical, for a value that reads as bad.</summary>
-    Negative = Critical,
 }

@@ -69,7 +69,7 @@ public partial class SectionView : UserControl
             g.Usage.HasValue ? Visibility.Visible : Visibility.Collapsed,
             g.Rows.Select(r => new RowVm(
                 r.Label, r.Value, r.Mark is null or Severity.Info ? text : Ui.SeverityBrush(r.Mark.Value),
-                r.Mark is Severity.Warning or Severity.Negative ? FontWeights.SemiBold : FontWeights.Normal)).ToList()))
+                r.Mark is Severity.Warning or Severity.Critical ? FontWeights.SemiBold : FontWeights.Normal)).ToList()))
             .ToList();
     }
 
@@ -108,7 +108,7 @@ public partial class SectionView : UserControl
                 Severity.Warning => "\uE7BA",
                 _ => "\uEA39",
             },
-            Ui.SeveritySoftBrush(f.Severity) is var _ ? Ui.SeverityBrush(f.Severity) : Ui.SeverityBrush(f.Severity),
+            Ui.SeverityBrush(f.Severity),
             Ui.SeveritySoftBrush(f.Severity));
     }
 }
