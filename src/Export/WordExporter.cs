@@ -97,7 +97,7 @@ public static class WordExporter
                 if (group.Subtitle.Length > 0) head.Add(RunText("   " + group.Subtitle, color: Muted, size: 18));
                 body.Append(Para(head, "Heading2"));
 
-                if (group.Usage is { } pct && group.UsageText.Length > 0)
+                if (group.Usage is not null && group.UsageText.Length > 0)
                     body.Append(Para([RunText(group.UsageText, color: Muted)]));
 
                 // Groups with no rows get only their heading and optional usage line, never an

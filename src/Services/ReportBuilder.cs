@@ -230,8 +230,7 @@ public static class ReportBuilder
                 .Add("Uppdateringsfrekvens", g.RefreshRate > 1 ? $"{g.RefreshRate} Hz" : "");
             // Any status other than "OK" is shown as reported and warned about. An empty status
             // shows nothing and carries no severity.
-            var gs = g.Status == "OK" ? "OK" : g.Status;
-            d.Add("Status", gs, gs is "OK" or "" ? (Severity?)null : Severity.Warning);
+            d.Add("Status", g.Status, g.Status is "OK" or "" ? (Severity?)null : Severity.Warning);
             s.Groups.Add(d);
         }
         if (r.Gpus.Count == 0) s.Groups.Add(new InfoGroup("Inga grafikkort hittades", ""));
@@ -338,9 +337,9 @@ public static class ReportBuilder
         foreach (var p in sec.Antivirus)
             av.Add(p.Name, p.Enabled ? (p.UpToDate ? "Aktivt · uppdaterat" : "Aktivt · inaktuellt") : "Avstängt",
                    p.Enabled ? (p.UpToDate ? Severity.Good : Severity.Warning) : (Severity?)null);
-        // The Defender rows are only shown when the Defender state could be read at all; dEn
-        // itself is not displayed.
-        if (sec.DefenderEnabled is { } dEn)
+        // The Defender rows are only shown when the Defender state could be read at all; the
+        // state itself is not displayed.
+        if (sec.DefenderEnabled is not null)
         {
             av.Add("Defender realtidsskydd", Format.YesNo(sec.DefenderRealtime, "På", "Av", "Okänt"),
                    sec.DefenderRealtime == true ? Severity.Good : (Severity?)null);
